@@ -6,7 +6,10 @@ namespace Export_glTF
 {
     public static class Constants
     {
-        public static readonly Transform ZtoYUp;
+        /// <summary>
+        /// Rhino is Z-up and glTF Y-up: takes (x, y, z) to (x, z, -y).
+        /// </summary>
+        public static readonly Transform ZtoYUp = new Transform { M00 = 1, M12 = 1, M21 = -1, M33 = 1 };
 
         public static readonly ObjectType[] ValidObjectTypes =
         {

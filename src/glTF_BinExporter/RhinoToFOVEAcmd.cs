@@ -16,7 +16,7 @@ using Export_glTF;
 
 namespace glTF_BinExporter
 {
-    public class RhinoToFOVEAcmd : Command
+    public class RhinoToFOVEAcmd : Rhino.Commands.Command
     {
         public RhinoToFOVEAcmd()
         {
