@@ -19,8 +19,6 @@ namespace Rhino.Geometry
 
         /// <summary>A point that stands for "no value", far outside any model.</summary>
         public static Point3d Unset => new Point3d(-1.23432101234321e+308, -1.23432101234321e+308, -1.23432101234321e+308);
-
-        public override string ToString() => $"{X},{Y},{Z}";
     }
 
     /// <summary>An axis-aligned box; it is valid when Min lies nowhere above Max.</summary>

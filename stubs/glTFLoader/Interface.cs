@@ -25,10 +25,7 @@ namespace glTFLoader
             {
                 if (bytes.Length < 20 || BitConverter.ToUInt32(bytes, 16) != JsonChunkType)
                     throw new InvalidDataException("The GLB's first chunk is not JSON.");
-                int length = (int)BitConverter.ToUInt32(bytes, 12);
-                if (length > bytes.Length - 20)
-                    throw new InvalidDataException("The GLB's JSON chunk runs past the end of the file.");
-                json = Encoding.UTF8.GetString(bytes, 20, length);
+                json = Encoding.UTF8.GetString(bytes, 20, (int)BitConverter.ToUInt32(bytes, 12));
             }
             else
             {
