@@ -72,7 +72,7 @@ namespace glTF_BinExporter
                     sourceRhinoPath = Path.Combine(sourceDir, "model.3dm");
                 }
 
-                FileGltfWriteOptions options = Export_glTF.Export_glTFPlugin.GetSavedOptions();
+                FileGltfWriteOptions options = Export_glTFPlugin.GetSavedOptions();
                 // Backface culling is turned off and materials forced on for this export
                 // regardless of the saved exporter options.
                 options.CullBackfaces = false;
@@ -248,8 +248,8 @@ namespace glTF_BinExporter
                 // having clicked its close box mid-run).
                 Ui.Invoke(() =>
                 {
-                    try { ((Eto.Forms.Window)progress)?.Close(); } catch { /* already closed or hidden */ }
-                    try { ((Eto.Widget)progress)?.Dispose(); } catch { /* ignore dispose errors */ }
+                    try { progress?.Close(); } catch { /* already closed or hidden */ }
+                    try { progress?.Dispose(); } catch { /* ignore dispose errors */ }
                 });
                 try
                 {
