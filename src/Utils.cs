@@ -70,7 +70,7 @@ public static class Utils
     public static void WriteProperties(
         string propsPath,
         string proxyType,
-        bool UseOrigin = false)
+        bool useOrigin = false)
     {
         if (string.IsNullOrWhiteSpace(propsPath))
             throw new ArgumentException("metaPath is required.", nameof(propsPath));
@@ -83,14 +83,14 @@ public static class Utils
 
         // Exact, case-sensitive match. The low-poly option still writes "Simplified Mesh" as
         // proxyMesh and signals the variant only through useLowPoly.
-        if (proxyType == "Simplified Mesh")
+        if (proxyType == FOVEAProxyMeshType.SimplifiedMesh)
         {
             obj["proxyMesh"] = proxyType;
             obj["decimateAmount"] = 0.5;
         }
-        else if (proxyType == "Simplified Mesh (Low-poly)")
+        else if (proxyType == FOVEAProxyMeshType.SimplifiedMeshLowPoly)
         {
-            obj["proxyMesh"] = "Simplified Mesh";
+            obj["proxyMesh"] = FOVEAProxyMeshType.SimplifiedMesh;
             obj["decimateAmount"] = 0.5;
             obj["useLowPoly"] = true;
         }
@@ -101,8 +101,8 @@ public static class Utils
             obj["proxyMesh"] = proxyType;
         }
 
-        // These keys are left out entirely rather than written as false when UseOrigin is off.
-        if (UseOrigin)
+        // These keys are left out entirely rather than written as false when useOrigin is off.
+        if (useOrigin)
         {
             obj["Exporter"] = "Rhino";
             obj["saveProjectOrigin"] = true;
