@@ -13,6 +13,7 @@ using Rhino.Geometry;
 using Rhino.UI;
 
 using Export_glTF;
+using RhinoToFOVEA.Utility.FOVEA;
 
 namespace glTF_BinExporter
 {
@@ -200,7 +201,7 @@ namespace glTF_BinExporter
 
                 Ui.Invoke(() => progress.SetMessage("Requesting upload URL…"));
 
-                string url = WaitWithUiPump(RhinoToFOVEA.AvailServicesApiUtility.GetPutUrlAsync("GLB_TO_RPC"));
+                string url = WaitWithUiPump(RhinoToFOVEA.AvailServicesApiUtility.GetPutUrlAsync(FOVEAConvertorType.GLB_TO_RPC.ToString()));
                 // Drive the bar from the actual upload progress, reported from the HTTP task.
                 long zipSize = new FileInfo(zipPath).Length;
                 // Upload progress is mapped onto the last 20 steps, e.g. 50% sent at base 40 shows

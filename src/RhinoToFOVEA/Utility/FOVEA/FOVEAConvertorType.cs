@@ -3,7 +3,7 @@ namespace RhinoToFOVEA.Utility.FOVEA
     public enum FOVEAConvertorType
     {
         /// <summary>
-        /// Only GLB_TO_RPC is requested, and the command passes it as the string "GLB_TO_RPC".
+        /// Only GLB_TO_RPC is requested; the command passes its name as the convertorType.
         /// </summary>
         GLB_TO_RPC,
         GLTF_TO_RPC,
