@@ -26,7 +26,7 @@ namespace glTF_BinExporter
             Instance = this;
         }
 
-        ///<summary>The only instance of the MyCommand command.</summary>
+        ///<summary>The only instance of the RhinoToFOVEA command.</summary>
         public static RhinoToFOVEAcmd Instance { get; private set; }
 
         ///<returns>The command name as it appears on the Rhino command line.</returns>
@@ -159,7 +159,7 @@ namespace glTF_BinExporter
                     RhinoApp.WriteLine("Skipping FOVEA source file (not included).");
                 }
 
-                int zipPercentDone = 0;
+                int progressValue = 0;
                 Ui.Invoke(() =>
                 {
                     // From here on progress is determinate on a 0..60 scale: metadata 10,
@@ -177,13 +177,13 @@ namespace glTF_BinExporter
                     exportDialog.AssetName,
                     exportDialog.Category,
                     exportDialog.PublishFormats);
-                zipPercentDone += 10;
-                Step(progress, zipPercentDone);
+                progressValue += 10;
+                Step(progress, progressValue);
 
                 Ui.Invoke(() => progress.SetMessage("Writing properties…"));
                 Utils.WriteProperties(propertiesPath, exportDialog.ProxyMeshType, exportDialog.ExportWithOrigin);
-                zipPercentDone += 10;
-                Step(progress, zipPercentDone);
+                progressValue += 10;
+                Step(progress, progressValue);
 
                 Ui.Invoke(() => progress.SetMessage("Creating package…"));
 
@@ -196,8 +196,8 @@ namespace glTF_BinExporter
                 if (!File.Exists(zipPath))
                     return Result.Failure;
 
-                zipPercentDone += 20;
-                Step(progress, zipPercentDone);
+                progressValue += 20;
+                Step(progress, progressValue);
 
                 Ui.Invoke(() => progress.SetMessage("Requesting upload URL…"));
 
@@ -206,7 +206,7 @@ namespace glTF_BinExporter
                 long zipSize = new FileInfo(zipPath).Length;
                 // Upload progress is mapped onto the last 20 steps, e.g. 50% sent at base 40 shows
                 // 40 + 10 = 50.
-                int uploadBase = zipPercentDone;
+                int uploadBase = progressValue;
                 int lastPercent = -1;
                 Ui.Invoke(() => progress.SetMessage("Uploading package…"));
                 var uploadProgress = new ActionProgress<long>(sent =>
@@ -228,8 +228,8 @@ namespace glTF_BinExporter
                 });
                 if (!PutRequest(url, zipPath, uploadProgress))
                     return Result.Failure;
-                zipPercentDone += 20;
-                Step(progress, zipPercentDone, "Finishing…");
+                progressValue += 20;
+                Step(progress, progressValue, "Finishing…");
 
                 RhinoApp.WriteLine("Publishing finished.");
                 return Result.Success;
